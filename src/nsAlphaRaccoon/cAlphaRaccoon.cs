@@ -102,7 +102,7 @@ namespace nsAlphaRaccoon {
             {
                 // Introduce the service endpoint... (piping)
                 cvEyesServiceHost.AddServiceEndpoint(typeof(intEyesRaccoon), // Add the service interface type
-                    new WSHttpBinding(), "cvServiceEndPoint"); // with a WSHttpBinding
+                    new WSHttpBinding(SecurityMode.None), "cvServiceEndPoint"); // with a WSHttpBinding
 
                 // Provide the WSDL
                 ServiceMetadataBehavior cvServiceBehavior = new ServiceMetadataBehavior();
