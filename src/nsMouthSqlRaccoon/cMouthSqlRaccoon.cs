@@ -117,7 +117,7 @@ namespace nsMouthSqlRaccoon
 		/// The three connections are single shared objects for the whole process. Every method
 		/// below borrows one of them and never opens or closes it, so the matching connect method
 		/// must run first. Otherwise ExecuteNonQuery throws and the method's catch returns its
-		/// error text.
+		/// error text. The ears thread calls on them too, so each call locks its connection.
 		/// </summary>
 		public static SqlConnection cvMouthSqlPriceReaderConnection = new SqlConnection(sMouthSqlPriceReaderConnectionString);
 		public static SqlConnection cvMouthSqlTurnstileConnection = new SqlConnection(sMouthSqlTurnstileConnectionString);
@@ -178,7 +178,7 @@ namespace nsMouthSqlRaccoon
                 myCommand.Parameters.Add(new SqlParameter("@sPriceFieldId", sPriceFieldId));
                 myCommand.Parameters.Add(new SqlParameter("@sSharesInstrumentId", sSharesInstrumentId));
 
-                myCommand.ExecuteNonQuery();
+                lock (myCommand.Connection) myCommand.ExecuteNonQuery();
 
                 // A SQL NULL output reads as DBNull, and DBNull.ToString() gives an empty string
                 // rather than a placeholder.
@@ -268,7 +268,7 @@ namespace nsMouthSqlRaccoon
                 // far from the stored one to accept.
                 myCommand.Parameters.Add(new SqlParameter("@sRejectPriceFractionGreaterThan", sRejectPriceFractionGreaterThan));
 
-                myCommand.ExecuteNonQuery();
+                lock (myCommand.Connection) myCommand.ExecuteNonQuery();
 
                 // The procedure's own return text is returned as it is. "0" means stored, and
                 // anything else is the procedure's reason.
@@ -327,7 +327,7 @@ namespace nsMouthSqlRaccoon
                 // execution time.
                 myCommand.Parameters.Add("@sTurnstileAction", SqlDbType.NVarChar).Value = sTurnstileAction;
 
-                myCommand.ExecuteNonQuery();
+                lock (myCommand.Connection) myCommand.ExecuteNonQuery();
 
                 sReturnValueToReturn = myCommand.Parameters["@sReturnValueToReturn"].Value.ToString();
 
@@ -466,7 +466,7 @@ namespace nsMouthSqlRaccoon
 
                 // Run it
 
-                myCommand.ExecuteNonQuery();
+                lock (myCommand.Connection) myCommand.ExecuteNonQuery();
 
                 // Read but not compared with "0". A procedure-level refusal still returns "0" from
                 // this method.
@@ -544,7 +544,7 @@ namespace nsMouthSqlRaccoon
 
                 // Run it
 
-                myCommand.ExecuteNonQuery();
+                lock (myCommand.Connection) myCommand.ExecuteNonQuery();
 
                 // Read but not used to decide the result.
                 sReturnValueToReturn = myCommand.Parameters["@sReturnValueToReturn"].Value.ToString();
@@ -612,7 +612,7 @@ namespace nsMouthSqlRaccoon
 
                 // Run it
 
-                myCommand.ExecuteNonQuery();
+                lock (myCommand.Connection) myCommand.ExecuteNonQuery();
 
                 // Collect the output from the query...
 
@@ -752,7 +752,7 @@ namespace nsMouthSqlRaccoon
 
                 // Run it
 
-                myCommand.ExecuteNonQuery();
+                lock (myCommand.Connection) myCommand.ExecuteNonQuery();
 
                 sReturnValueToReturn = myCommand.Parameters["@sReturnValueToReturn"].Value.ToString();
 
@@ -914,7 +914,7 @@ namespace nsMouthSqlRaccoon
 
                 // Now run it
 
-                myCommand.ExecuteNonQuery();
+                lock (myCommand.Connection) myCommand.ExecuteNonQuery();
 
                 // Collect the output from the query...
 
@@ -1070,7 +1070,7 @@ namespace nsMouthSqlRaccoon
 
                 // Run it
 
-                myCommand.ExecuteNonQuery();
+                lock (myCommand.Connection) myCommand.ExecuteNonQuery();
 
                 // Read but not checked. Success means only that no exception occurred.
                 sReturnValueToReturn = myCommand.Parameters["@sReturnValueToReturn"].Value.ToString();
