@@ -383,8 +383,10 @@ namespace nsAlphaRaccoon {
 
             try
             {
-                // Close lets calls in progress finish; this is the last shut-down step.
-                cvEyesServiceHost.Close();
+                // This is the last shut-down step. Close drops the answer of a call still in
+                // progress, so from inside a remote call (mEyesRaccoonExit) it runs a second later.
+                if (OperationContext.Current == null) cvEyesServiceHost.Close();
+                else System.Threading.Tasks.Task.Delay(1000).ContinueWith(t => cvEyesServiceHost.Close());
             }
 
             catch
