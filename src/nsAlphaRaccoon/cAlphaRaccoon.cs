@@ -34,7 +34,7 @@ namespace nsAlphaRaccoon {
         public static string sEarsMessagePriorityToAction = ConfigurationManager.AppSettings["sEarsMessagePriorityToAction"];
         /// <summary>
         /// sAlphaLogFile stays "-1" in all the code here, so "lf" logging from this class appends
-        /// to a file literally named "-1" in the working directory.
+        /// to the default file for its prefix code.
         /// </summary>
         public static string sAlphaLogFile = "-1";
         public static string sMouthRaccoonValueToReturn = "-1";

@@ -118,14 +118,14 @@ public class cLogMessage
         // using lf ,export to log file (i.e. File.AppendAllText) needed
             if (sWhatTypeOfLogging == "lf") { // write to log file
 	 	    
-		        // Blank lines go to the file picked by prefix code, while the message itself goes
-		        // to the sLogFile argument, so the two can land in different files.
+		        // Blank lines go to the file picked by prefix code, and so does the message unless
+		        // the caller names another file in sLogFile; "-1" names the default.
 		        if (sAnyBlankLines == "B"  || sAnyBlankLines == "BA") { 
                     mAppendAllText( sLogFileToAppendTo , "",             sLogMessagePrefixCode);
                 }            
                 
-                // Uses the caller's sLogFile, not the file picked by prefix code.
-                mAppendAllText( sLogFile, sLogFinalString ,              sLogMessagePrefixCode);
+                // Uses the caller's sLogFile, or the file picked by prefix code for "-1".
+                mAppendAllText( sLogFile == "-1" ? sLogFileToAppendTo : sLogFile, sLogFinalString , sLogMessagePrefixCode);
  
                 if (sAnyBlankLines == "A" || sAnyBlankLines == "BA") { 
                     mAppendAllText( sLogFileToAppendTo , "",             sLogMessagePrefixCode);
