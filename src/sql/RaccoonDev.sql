@@ -272,7 +272,7 @@ BEGIN
     sPriceBidValueToReturn := b.dPrice;
     sPriceAskValueToReturn := a.dPrice;
     sPriceValueToReturn := (b.dPrice + a.dPrice) / 2;
-    sPriceAgeToReturn := round(extract(epoch FROM (now() AT TIME ZONE 'utc') - least(b.tArrivalUtc, a.tArrivalUtc)));
+    sPriceAgeToReturn := round(extract(epoch FROM (clock_timestamp() AT TIME ZONE 'utc') - least(b.tArrivalUtc, a.tArrivalUtc)));
     sReturnValueToReturn := '0';
 END $$;
 
