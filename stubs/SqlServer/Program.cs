@@ -56,21 +56,14 @@ class cTdsSession(TcpClient cvClient, string sPostgres)
         bType = 0;
         do
         {
-            if (!mReadExactly(barHeader)) { barPayload = null; return false; }
+            if (cvStream.ReadAtLeast(barHeader, 8, false) < 8) { barPayload = null; return false; }
             bType = barHeader[0];
             byte[] barPart = new byte[(barHeader[2] << 8 | barHeader[3]) - 8];
-            if (!mReadExactly(barPart)) { barPayload = null; return false; }
+            if (cvStream.ReadAtLeast(barPart, barPart.Length, false) < barPart.Length) { barPayload = null; return false; }
             cvPayload.Write(barPart);
         } while ((barHeader[1] & 0x01) == 0);
         barPayload = cvPayload.ToArray();
         return true;
-    }
-
-    bool mReadExactly(byte[] bar)
-    {
-        int iRead = 0, n;
-        while (iRead < bar.Length && (n = cvStream.Read(bar, iRead, bar.Length - iRead)) > 0) iRead += n;
-        return iRead == bar.Length;
     }
 
     // Sends one type 0x04 message, in packets of at most 4096 bytes.
