@@ -132,6 +132,10 @@ namespace nsRaccoonTests
                 cRaccoonTestKit.mSql("Historical_Dev", "SELECT tBarUtc, dOpen, dHigh, dLow, dClose, dVolume FROM tHistoricalBars WHERE sReqId = '54' ORDER BY tBarUtc"));
         }
 
+        /// <summary>
+        /// The ears log is read once, at the end: under Mono a read while the program appends
+        /// makes the append fail. Meanwhile the orders table tells what the callbacks stored.
+        /// </summary>
         [Fact]
         public void BrokerAnswersReachTheEarsCallbacks()
         {
@@ -141,34 +145,31 @@ namespace nsRaccoonTests
             int iOrder = int.Parse(cRaccoonTestKit.mSql("RaccoonDev", "SELECT coalesce(max(iOrderId), 0) + 1 FROM tOrdersArchive"));
             string sEars = nsLog.cLogMessage.sEarsLogFile;
             int iFrom = File.Exists(sEars) ? File.ReadAllText(sEars).Length : 0;
-            Action<string> mSeen = sText => Assert.True(cRaccoonTestKit.mWaitFor(() =>
-            {
-                int iAt = File.ReadAllText(sEars).IndexOf(sText, iFrom);
-                if (iAt >= 0) iFrom = iAt;
-                return iAt >= 0;
-            }, 15), "Not in the ears log: " + sText);
+            Action<string> mStored = sStatuses => Assert.True(cRaccoonTestKit.mWaitFor(() => cRaccoonTestKit.mSql("RaccoonDev",
+                "SELECT sStatus FROM tOrdersArchive WHERE sSymbolName = 'TDA' AND iEpisodeId IS NULL ORDER BY iOrderId DESC LIMIT 2") == sStatuses, 15), sStatuses);
 
             Assert.Equal("0", cMouthRaccoon.mMouthBrokerRaccoonConnect("127.0.0.1", "4002"));
-            mSeen("nextValidId(): Broker sends orderId:");
-
             Assert.Equal("0", cMouthRaccoon.mMouthBrokerMarketPricesRequest("911", "TDA", "STK", "SMART", "USD", "-1"));
-            mSeen(" tickerId: 911");
-            mSeen(" and price: 5.1");
-            mSeen("tickSnapshotEnd(): Broker sends");
-
             Assert.Equal("0", cMouthRaccoon.mMouthBrokerOrderPlace(iOrder.ToString(), "TDA", "STK", "SMART", "USD", "LMT", "BUY", "10", "4.00", "no", "-1", "False"));
-            mSeen("openOrder(): Broker sends");
-            mSeen(" status: Submitted");
+            mStored("Submitted");
             Assert.Equal("0", cMouthRaccoon.mMouthBrokerOrderCancel(iOrder.ToString()));
-            mSeen(" status: Cancelled");
-
+            mStored("Cancelled");
             Assert.Equal("0", cMouthRaccoon.mMouthBrokerOrderPlace((iOrder + 1).ToString(), "TDA", "STK", "SMART", "USD", "LMT", "BUY", "10", "5.10", "no", "-1", "False"));
-            mSeen(" status: Filled");
-            mSeen("execDetails(): Broker sends");
-            mSeen("commissionReport(): Broker sends");
-
+            mStored("Filled\nCancelled");
+            Assert.True(cRaccoonTestKit.mWaitFor(() => cRaccoonTestKit.mSql("RaccoonDev",
+                "SELECT dShares, dCommission FROM tExecutions WHERE sSymbolName = 'TDA'") == "10|1", 15));
             Assert.Equal("0", cMouthRaccoon.mMouthBrokerRaccoonDisConnect());
-            mSeen("tMouthRaccoonThread thread Closing");
+
+            System.Threading.Thread.Sleep(2000); // the reader thread's closing message
+            string sLog = File.ReadAllText(sEars);
+            foreach (string sText in new[] { "nextValidId(): Broker sends orderId:", " tickerId: 911", " and price: 5.1", "tickSnapshotEnd(): Broker sends",
+                                             "openOrder(): Broker sends", " status: Submitted", " status: Cancelled", " status: Filled",
+                                             "execDetails(): Broker sends", "commissionReport(): Broker sends", "tMouthRaccoonThread thread Closing" })
+            {
+                int iAt = sLog.IndexOf(sText, iFrom);
+                Assert.True(iAt >= 0, "Not in the ears log, in order: " + sText);
+                iFrom = iAt;
+            }
         }
     }
 }
