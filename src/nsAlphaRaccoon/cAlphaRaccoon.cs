@@ -120,18 +120,21 @@ namespace nsAlphaRaccoon {
 
             catch
             {
-                // After a failed start the host is aborted, but start-up still goes on and the
-                // next message still says the service started.
+                // After a failed start the host is aborted, and start-up stops here: with no
+                // listening service there is nothing to wait for, so only the closing hint follows.
                 sAlphaRaccoonMessageString = "!!!! connectionClosed() !!!!: Gone into Catch statement while starting ServiceHost (WCF)";
                 nsLog.cLogMessage.mLogMessage(sAlphaRaccoonMessageString, sAlphaWhatTypeOfLogging, 1, iAlphaMessagePriorityToAction, "alpha", sAlphaLogFile, "BA");
                 // Abort rather than Close, since a host that failed to open cannot be closed in an
                 // orderly way.
                 cvEyesServiceHost.Abort();
+                sAlphaRaccoonMessageString = "Press the r key, and press enter to run Raccoon again from the command line.";
+                nsLog.cLogMessage.mLogMessage(sAlphaRaccoonMessageString, sAlphaWhatTypeOfLogging, 3, iAlphaMessagePriorityToAction, "alpha", sAlphaLogFile, "A");
+                return;
             }
 
             // to tell the user that the EyesRaccoon WCF service is now running..
             sAlphaRaccoonMessageString = "The EyesRaccoon WCF in-application service has been started";
-            // Logged whether or not Open succeeded.
+            // Logged only once Open has succeeded.
             nsLog.cLogMessage.mLogMessage(sAlphaRaccoonMessageString, sAlphaWhatTypeOfLogging, 3, iAlphaMessagePriorityToAction, "alpha", sAlphaLogFile, "B");
 
             // -------------------------------

@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace nsRaccoonTests
@@ -24,11 +26,20 @@ namespace nsRaccoonTests
         [Fact]
         public void StartServesTheWsdlEnterShutsDownAndRRunsItAgain()
         {
+            // Its port taken, the service cannot listen: no start is reported, only the hint to run again.
+            var cvPortTaken = new TcpListener(IPAddress.Any, 18733);
+            cvPortTaken.Start();
             using (var cvRaccoon = new cRaccoonProcess())
             {
-                int iLine = cvRaccoon.mWaitForLine("!!!! DEV DEV DEV DEV !!!!");
+                int iHint = cvRaccoon.mWaitForLine("Gone into Catch statement while starting ServiceHost (WCF)");
+                iHint = cvRaccoon.mWaitForLine("Press the r key, and press enter to run Raccoon again", iHint);
+                cvPortTaken.Stop();
+                cvRaccoon.mType("r");
+
+                int iLine = cvRaccoon.mWaitForLine("!!!! DEV DEV DEV DEV !!!!", iHint);
                 iLine = cvRaccoon.mWaitForLine("sEyesRaccoonCommandPort: 18733", iLine);
                 iLine = cvRaccoon.mWaitForLine("The EyesRaccoon WCF in-application service has been started", iLine);
+                Assert.Equal(iLine, cvRaccoon.mWaitForLine("has been started"));
                 iLine = cvRaccoon.mWaitForLine("Press <ENTER> to exit from Raccoon", iLine);
                 Assert.Contains("mEyesEpisode", cRaccoonTestKit.mWsdl());
 
