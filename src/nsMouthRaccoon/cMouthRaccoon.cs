@@ -927,6 +927,12 @@ namespace nsMouthRaccoon
             try
             {
                 sMouthRaccoonReturnValueReceived = mMouthBrokerOrderPlace(sNextValidIdentifier, sSymbolName, sSecTypeName, sExchangeName, sCurrencyBaseName, sOrderType, sOrdersAction_Output, sOrderQuantity, sOrderLimitPrice, sHiddenOrder, sOcaGroup, sAllOrNone);
+                if (sMouthRaccoonReturnValueReceived != "0")
+                {
+                    sMouthRaccoonMessageString = "mMouthOrderPlace: mMouthBrokerOrderPlace returned a non zero return code. Order not placed: " + sMouthRaccoonReturnValueReceived; nsLog.cLogMessage.mLogMessage(sMouthRaccoonMessageString, sMouthWhatTypeOfLogging, 4, iMouthMessagePriorityToAction, "mouth", sMouthLogFile, "BA");
+                    sMouthRaccoonValueToReturn = sMouthRaccoonMessageString;
+                    return sMouthRaccoonValueToReturn;
+                }
             }
             catch
             {
@@ -956,9 +962,8 @@ namespace nsMouthRaccoon
 
             nsLog.cLogMessage.mLogMessage(sMouthRaccoonMessageString, sMouthWhatTypeOfLogging, 4, iMouthMessagePriorityToAction, "mouth", sMouthLogFile, "BA");
 
-            // The id returned is the one the database supplied. It is set even when
-            // mMouthBrokerOrderPlace returned an error string, because that return value is not
-            // checked.
+            // The id returned is the one the database supplied, set only once the broker has taken
+            // the order.
             sOrderIdCreated = sNextValidIdentifier;
 
 

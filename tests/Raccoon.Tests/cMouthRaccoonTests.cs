@@ -1,8 +1,11 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using nsEyesRaccoon;
 using nsMouthRaccoon;
+using nsMouthSqlRaccoon;
 using Xunit;
 
 namespace nsRaccoonTests
@@ -109,6 +112,13 @@ namespace nsRaccoonTests
                 Assert.True(File.ReadAllText(sMouthLog).IndexOf("mMouthBrokerRaccoonConnect: Connect attempt failed", iFrom) >= 0);
                 Assert.Equal("completed", mNewestEpisodeStatus());
             }
+
+            // An order that the broker did not take is no success and has no id.
+            cMouthSqlRaccoon.mMouthSqlMainRaccoonConnect();
+            string sOrderIdCreated;
+            Assert.StartsWith("mMouthOrderPlace: mMouthBrokerOrderPlace returned a non zero return code", cMouthRaccoon.mMouthOrderPlace("TestDb", "A", "", "-1", "-1", "False",
+                "1", "1", "911", "TDA", "STK", "SMART", "USD", "1.01", "yes", "LMT", "generate", "1", "20.05", "1000", "-1", "Opening", "0", out sOrderIdCreated));
+            Assert.Equal("-1", sOrderIdCreated);
         }
 
         [Fact]
