@@ -1866,7 +1866,7 @@ namespace nsMouthRaccoon
                 // price stops before placeOrder and returns the error string.
                 int iOrderId = Convert.ToInt32(sNextValidIdentifier);
                 int iQty = Convert.ToInt32(sOrderQuantity);
-                double dLmtPrice = Convert.ToDouble(sOrderLimitPrice);
+                double dLmtPrice = Convert.ToDouble(sOrderLimitPrice, CultureInfo.InvariantCulture);
 
                 //adding an IBAPI contract..
                 Contract cMouthBrokerOrderPlaceContract = new Contract();

@@ -160,7 +160,12 @@ namespace nsRaccoonTests
 
             Assert.Equal("0", cMouthRaccoon.mMouthBrokerRaccoonConnect("127.0.0.1", "4002"));
             Assert.Equal("0", cMouthRaccoon.mMouthBrokerMarketPricesRequest("911", "TDA", "STK", "SMART", "USD", "-1"));
-            Assert.Equal("0", cMouthRaccoon.mMouthBrokerOrderPlace(iOrder.ToString(), "TDA", "STK", "SMART", "USD", "LMT", "BUY", "10", "4.00", "no", "-1", "False"));
+            // A decimal comma in the culture must not make the limit 4.00 a 400 that fills at once.
+            CultureInfo cvCulture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            string sPlaced = cMouthRaccoon.mMouthBrokerOrderPlace(iOrder.ToString(), "TDA", "STK", "SMART", "USD", "LMT", "BUY", "10", "4.00", "no", "-1", "False");
+            Thread.CurrentThread.CurrentCulture = cvCulture;
+            Assert.Equal("0", sPlaced);
             mStored("Submitted");
             Assert.Equal("0", cMouthRaccoon.mMouthBrokerOrderCancel(iOrder.ToString()));
             mStored("Cancelled");
