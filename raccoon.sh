@@ -10,7 +10,7 @@ cd "$(dirname "$0")"
 ROOT=$PWD
 RUN=$ROOT/.run
 PGPORT=54329
-# LANG: the code's date literals are day/month/year; MONO_IOMAP: its log paths use backslashes.
+# LANG: one culture for the dates in its log lines and file names; MONO_IOMAP: its log paths use backslashes.
 export MONO_IOMAP=all RACCOON_RUN=$RUN PGHOST=127.0.0.1 PGPORT=$PGPORT PGUSER=postgres
 PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)
 PIDS=()

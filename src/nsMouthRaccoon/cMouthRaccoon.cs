@@ -1566,11 +1566,10 @@ namespace nsMouthRaccoon
             string sCurrency = "-1";
             string sEndDate = "-1";
 
-            // The format is day/month/year only in cultures that read dates that way;
-            // Convert.ToDateTime follows the current culture. The loop walks backwards from the
-            // start date to the end date, inclusive.
-            DateTime dtStartDateTime = Convert.ToDateTime("14/09/2017");
-            DateTime dtEndDateTime = Convert.ToDateTime("15/09/2016");
+            // The dates are read as day/month/year whatever the current culture. The loop walks
+            // backwards from the start date to the end date, inclusive.
+            DateTime dtStartDateTime = DateTime.ParseExact("14/09/2017", "dd/MM/yyyy", CultureInfo.InvariantCulture);
+            DateTime dtEndDateTime = DateTime.ParseExact("15/09/2016", "dd/MM/yyyy", CultureInfo.InvariantCulture);
 
             DateTime dtHistoricalDateTime = dtStartDateTime;
 
