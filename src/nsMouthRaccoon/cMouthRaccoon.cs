@@ -1371,9 +1371,8 @@ namespace nsMouthRaccoon
 
             string[] sarOrdersArray;
 
-            // An empty CSV splits into one empty entry, so mMouthPositionClose is still called
-            // once with an empty order id.
-            sarOrdersArray = sOrdersCsv.Split(',');
+            // An empty CSV gives no entries, so no position close is run for an empty order id.
+            sarOrdersArray = sOrdersCsv.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
             foreach (var sMouthOrdersArrayList in sarOrdersArray)
             {
