@@ -179,6 +179,13 @@ namespace nsMouthRaccoon
                     return sMouthRaccoonValueToReturn;
 
                 }
+                else if (sMouthRaccoonReturnValueReceived != "0")
+                {
+                    sMouthRaccoonMessageString = "mMouthEpisode: mMouthSqlEpisodeDatabaseStart returned non zero code, so the episode has no settings. Exiting episode: " + sMouthRaccoonReturnValueReceived; nsLog.cLogMessage.mLogMessage(sMouthRaccoonMessageString, sMouthWhatTypeOfLogging, 1, iMouthMessagePriorityToAction, "mouth", sMouthLogFile, "BA");
+                    sMouthRaccoonReturnValueReceived = nsMouthSqlRaccoon.cMouthSqlRaccoon.mMouthSqlMainRaccoonDisConnect();
+                    sMouthRaccoonValueToReturn = sMouthRaccoonMessageString;
+                    return sMouthRaccoonValueToReturn;
+                }
                 #endregion
 
 

@@ -393,8 +393,8 @@ namespace nsMouthSqlRaccoon
             // Set this class return value at next
 
             SqlCommand myCommand = new SqlCommand("pSharesEpisodeDatabaseStart", cvMouthSqlMainConnection);
-            // Only an exception changes this from "0" to an error. The procedure's own return code
-            // is read but does not affect the result.
+            // An exception, or a non-zero return code from the procedure, changes this from "0" to
+            // an error.
             string sMouthSqlRaccoonReturnValue = "-1";
 
             string sReturnValueToReturn = "NotYetReturnString";
@@ -468,8 +468,7 @@ namespace nsMouthSqlRaccoon
 
                 lock (myCommand.Connection) myCommand.ExecuteNonQuery();
 
-                // Read but not compared with "0". A procedure-level refusal still returns "0" from
-                // this method.
+                // Compared with "0" below, once every output has been read.
                 sReturnValueToReturn = myCommand.Parameters["@sReturnValueToReturn"].Value.ToString();
 
                 sHoldTimeBeforeGettingPricesSeconds = myCommand.Parameters["@sHoldTimeBeforeGettingPricesSeconds"].Value.ToString();
@@ -484,8 +483,15 @@ namespace nsMouthSqlRaccoon
                 sLotValueDollarsTarget = myCommand.Parameters["@sLotValueDollarsTarget"].Value.ToString();
                 sOrderPriceChangeIntervalSeconds = myCommand.Parameters["@sOrderPriceChangeIntervalSeconds"].Value.ToString();
 
-                // Reached only when every output read above succeeded.
+                // Reached only when every output read above succeeded; a refusal by the procedure
+                // comes back as its return code.
                 sMouthSqlRaccoonReturnValue = "0";
+                if (sReturnValueToReturn != "0")
+                {
+                    sMouthSqlRaccoonMessageString = "mMouthSqlEpisodeDatabaseStart: pSharesEpisodeDatabaseStart: returns non zero return code." + sMouthCrLf + "Return code is: " + sReturnValueToReturn;
+                    nsLog.cLogMessage.mLogMessage(sMouthSqlRaccoonMessageString, sMouthSqlWhatTypeOfLogging, 3, iMouthSqlMessagePriorityToAction, "mouth", sMouthSqlLogFile, "BA");
+                    sMouthSqlRaccoonReturnValue = sMouthSqlRaccoonMessageString;
+                }
             }
 			catch (Exception Ex)
             {

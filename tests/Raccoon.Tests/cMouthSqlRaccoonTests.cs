@@ -57,7 +57,9 @@ namespace nsRaccoonTests
         public void EpisodeStartsUnlessItsProgrammeIsUnknownRunningOrItIsAWeekend()
         {
             cMouthSqlRaccoon.mMouthSqlMainRaccoonConnect();
-            Assert.Equal("0|no|", string.Join("|", mStart("NoSuchProgramme"), 0, 3));
+            string[] sarUnknown = mStart("NoSuchProgramme");
+            Assert.EndsWith("Return code is: Programme unknown", sarUnknown[0]);
+            Assert.Equal("no|", string.Join("|", sarUnknown, 1, 2));
 
             string[] sarFirst = mStart("TestDb");
             Assert.Equal("0|yes", string.Join("|", sarFirst, 0, 2));
