@@ -170,10 +170,10 @@ namespace nsEarsRaccoon
                 cvEarsSqlConnection.Open();
                 cvEarsSqlHistoricalConnection.Open();
             }
-            catch
+            catch (Exception Ex)
             {
                 cLogMessage.mLogMessage("!!!! connectAck() !!!!: " +
-                                                "Gone into Catch statement while writing values from broker",
+                                                "Gone into Catch statement while opening the SQL connections: " + Ex.Message,
                                                 sEarsWhatTypeOfLogging, 1, iEarsMessagePriorityToAction, "ears", sEarsLogFile, "BA");
             }
 
