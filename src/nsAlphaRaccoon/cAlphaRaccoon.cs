@@ -37,7 +37,7 @@ namespace nsAlphaRaccoon {
         /// to the default file for its prefix code.
         /// </summary>
         public static string sAlphaLogFile = "-1";
-        public static string sMouthRaccoonValueToReturn = "-1";
+        public static string sAlphaRaccoonValueToReturn = "-1";
 
         /// <summary>
         /// If the environment is neither "Dev" nor "Pro" this stays "-1", and the Uri built from it
@@ -83,7 +83,7 @@ namespace nsAlphaRaccoon {
             // -------------------------------------------------------------
             // initialise the system into a synchronised known stable state
             // -------------------------------------------------------------
-            sMouthRaccoonValueToReturn = mAlphaVariablesLoadAndSet();
+            sAlphaRaccoonValueToReturn = mAlphaVariablesLoadAndSet();
 
             // -------------------------------------------------------------
             // Set up the EyesRaccoon in-process service from the in-code address string
@@ -152,7 +152,7 @@ namespace nsAlphaRaccoon {
             // -------------------------------------------------------------
             // Shut down the entire sub-system
             // -------------------------------------------------------------
-            sMouthRaccoonValueToReturn = mAlphaShutDownApplication();
+            sAlphaRaccoonValueToReturn = mAlphaShutDownApplication();
 
             // let the console see that the Service has stopped
 
@@ -257,10 +257,10 @@ namespace nsAlphaRaccoon {
 
             // ------------------------------------------
 
-            sMouthRaccoonValueToReturn = "0";
+            sAlphaRaccoonValueToReturn = "0";
             // Always returns "0"; a failure here ends in an exception rather than a different
             // return value.
-            return sMouthRaccoonValueToReturn;
+            return sAlphaRaccoonValueToReturn;
 
         } // ---------  end of mAlphaVariablesLoadAndSet -------------
 
@@ -403,9 +403,9 @@ namespace nsAlphaRaccoon {
 
 
             // -------------------------------------------------------------
-            sMouthRaccoonValueToReturn = "0";
+            sAlphaRaccoonValueToReturn = "0";
             // Always "0", even when one of the catches above has run.
-            return sMouthRaccoonValueToReturn;
+            return sAlphaRaccoonValueToReturn;
 
         } // ---------  end of mAlphaShutDownApplication -------------
 
