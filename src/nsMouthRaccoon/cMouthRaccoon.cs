@@ -326,7 +326,7 @@ namespace nsMouthRaccoon
                                                                             + "(before then closing all open trade positions, and exiting the episode)" + sMouthCrLf
                                                                             + sMouthCrLf
                                                                             + "This will happen at UTC time: "
-                                                                            + System.DateTime.UtcNow.AddSeconds(Convert.ToInt32(sHoldTimeBeforeClosingTradesSeconds)).ToLongTimeString(); nsLog.cLogMessage.mLogMessage(sMouthRaccoonMessageString, sMouthWhatTypeOfLogging, 4, iMouthMessagePriorityToAction, "mouth", sMouthLogFile, "BA");
+                                                                            + System.DateTime.UtcNow.AddSeconds(iHoldTimeBeforeClosingTradesSeconds).ToLongTimeString(); nsLog.cLogMessage.mLogMessage(sMouthRaccoonMessageString, sMouthWhatTypeOfLogging, 4, iMouthMessagePriorityToAction, "mouth", sMouthLogFile, "BA");
 
                         // While the system gathers the new broker data, sleep for the wait period
                         Thread.Sleep(iHoldTimeBeforeClosingTradesSeconds * 1000);
@@ -863,18 +863,18 @@ namespace nsMouthRaccoon
 
             string sOrdersAction_Output = "-1";
 
-            string sHiddenOrder = "-1";
+            string sUseOneCancelsAll = "-1";
 
             // The "yes"/"no" value computed here is passed to mMouthBrokerOrderPlace as its OCA
             // switch. Only Opening orders join the OCA group there, while every order is sent with
             // Hidden set.
             if (sTradingPhase == "Opening")
             {
-                sHiddenOrder = "yes";
+                sUseOneCancelsAll = "yes";
             }
             else
             {
-                sHiddenOrder = "no";
+                sUseOneCancelsAll = "no";
             }
 
             sOrderIdCreated = "-1";
@@ -933,7 +933,7 @@ namespace nsMouthRaccoon
             // Send the order to the broker
             try
             {
-                sMouthRaccoonReturnValueReceived = mMouthBrokerOrderPlace(sNextValidIdentifier, sSymbolName, sSecTypeName, sExchangeName, sCurrencyBaseName, sOrderType, sOrdersAction_Output, sOrderQuantity, sOrderLimitPrice, sHiddenOrder, sOcaGroup, sAllOrNone);
+                sMouthRaccoonReturnValueReceived = mMouthBrokerOrderPlace(sNextValidIdentifier, sSymbolName, sSecTypeName, sExchangeName, sCurrencyBaseName, sOrderType, sOrdersAction_Output, sOrderQuantity, sOrderLimitPrice, sUseOneCancelsAll, sOcaGroup, sAllOrNone);
                 if (sMouthRaccoonReturnValueReceived != "0")
                 {
                     sMouthRaccoonMessageString = "mMouthOrderPlace: mMouthBrokerOrderPlace returned a non zero return code. Order not placed: " + sMouthRaccoonReturnValueReceived; nsLog.cLogMessage.mLogMessage(sMouthRaccoonMessageString, sMouthWhatTypeOfLogging, 4, iMouthMessagePriorityToAction, "mouth", sMouthLogFile, "BA");
@@ -996,7 +996,7 @@ namespace nsMouthRaccoon
             TimeSpan tsOrdersLiveForSpan;
             TimeSpan tsPriceChangeIntervalSpan;
             string sOriginalExec_Status = "-1";
-            DateTime dCurrentUtcDateTimeInPriceChangeLoop;
+            DateTime dDateTimeLastPriceChange;
             string sSymbolName = "-1";
             string sSecTypeName = "-1";
             string sExchangeName = "-1";
@@ -1054,7 +1054,7 @@ namespace nsMouthRaccoon
             iNumberOfSecondsInLoop = (int)tsOrdersLiveForSpan.TotalSeconds;
 
             // Set the date time of the last price change, to begin the looping
-            dCurrentUtcDateTimeInPriceChangeLoop = System.DateTime.UtcNow;
+            dDateTimeLastPriceChange = System.DateTime.UtcNow;
 
             // Loop while time limit not reached and order doesn't equal sPositionOpenYesOrNo
             while (iNumberOfSecondsInLoop < iHoldTimeBeforeClosingOrdersSeconds && sPositionOpenYesOrNo != sWaitForWhatNetPosition)
@@ -1065,7 +1065,7 @@ namespace nsMouthRaccoon
                 string sPositionSize = "-1";
                 string sPositionsOpenNumber = "-1";
 
-                tsPriceChangeIntervalSpan = System.DateTime.UtcNow - dCurrentUtcDateTimeInPriceChangeLoop;
+                tsPriceChangeIntervalSpan = System.DateTime.UtcNow - dDateTimeLastPriceChange;
                 // Only the Seconds and Minutes parts of the span are used here, so a span of 1h 2m
                 // 5s gives 5 + 60*2 = 125, not 3725.
                 iSecondsSinceLastPriceChange = tsPriceChangeIntervalSpan.Seconds + (60 * tsPriceChangeIntervalSpan.Minutes);
@@ -1073,8 +1073,8 @@ namespace nsMouthRaccoon
                 sMouthRaccoonMessageString = "mMouthWaitForNetTradingPosition: PriceChange variables are:" + sMouthCrLf
                                                                 + " iSecondsSinceLastPriceChange is: " + iSecondsSinceLastPriceChange + sMouthCrLf
                                                                 + " iPriceChangesNumber is: " + iPriceChangesNumber + sMouthCrLf
-                                                                + " dDateTimeLastPriceChange.Hour is: " + dCurrentUtcDateTimeInPriceChangeLoop.Hour + sMouthCrLf
-                                                                + " dDateTimeLastPriceChange.Minute is: " + dCurrentUtcDateTimeInPriceChangeLoop.Minute + sMouthCrLf
+                                                                + " dDateTimeLastPriceChange.Hour is: " + dDateTimeLastPriceChange.Hour + sMouthCrLf
+                                                                + " dDateTimeLastPriceChange.Minute is: " + dDateTimeLastPriceChange.Minute + sMouthCrLf
                                                                 + " iPriceChangeIntervalSeconds is: " + iPriceChangeIntervalSeconds;
                 nsLog.cLogMessage.mLogMessage(sMouthRaccoonMessageString, sMouthWhatTypeOfLogging, 3, iMouthMessagePriorityToAction, "mouth", sMouthLogFile, "BA");
 
@@ -1091,7 +1091,7 @@ namespace nsMouthRaccoon
 
                     nsLog.cLogMessage.mLogMessage(sMouthRaccoonMessageString, sMouthWhatTypeOfLogging, 3, iMouthMessagePriorityToAction, "mouth", sMouthLogFile, "BA");
 
-                    dCurrentUtcDateTimeInPriceChangeLoop = System.DateTime.UtcNow;
+                    dDateTimeLastPriceChange = System.DateTime.UtcNow;
 
                     iPriceChangesNumber++;
 
@@ -1181,7 +1181,7 @@ namespace nsMouthRaccoon
                         // Minutes since midnight UTC of the last price change: 19:50 gives
                         // 19*60+50 = 1190, so from 19:51 UTC onward the closing offset is forced
                         // to 0.999 instead of the value read from the database.
-                        if ((dCurrentUtcDateTimeInPriceChangeLoop.Hour * 60) + dCurrentUtcDateTimeInPriceChangeLoop.Minute > 1190)
+                        if ((dDateTimeLastPriceChange.Hour * 60) + dDateTimeLastPriceChange.Minute > 1190)
                     {
                         sOrderPriceCloseOffsetFraction = "0.999";
                     }
@@ -1273,7 +1273,7 @@ namespace nsMouthRaccoon
 
 
 
-                tsPriceChangeIntervalSpan = System.DateTime.UtcNow - dCurrentUtcDateTimeInPriceChangeLoop;
+                tsPriceChangeIntervalSpan = System.DateTime.UtcNow - dDateTimeLastPriceChange;
                 // Here only the Seconds part is kept, so on later passes the value stays between 0
                 // and 59. Any interval of 60 or more is then reached only through the calculation
                 // at the top of the loop.
@@ -1327,20 +1327,20 @@ namespace nsMouthRaccoon
                 sarOrdersArray = sOrdersCsv.Split(',');
 
                 // A failed cancel returns at once, so any ids later in the CSV are left untouched.
-                foreach (var sMouthOrdersArrayList in sarOrdersArray)
+                foreach (var sOrderId in sarOrdersArray)
                 {
 
                     // The skipped id is compared as an exact string. The episode passes "0", which
                     // matches no real order, so every listed order is cancelled.
-                    if (sMouthOrdersArrayList != sOrderIdToSkip)
+                    if (sOrderId != sOrderIdToSkip)
                     {
 
                         sMouthRaccoonMessageString = "mMouthOrdersCancel: " + sMouthCrLf
-                                                                + " alsOrderArrayList sOrdersId value = " + sMouthOrdersArrayList + sMouthCrLf
+                                                                + " alsOrderArrayList sOrdersId value = " + sOrderId + sMouthCrLf
                                                                 + " sCalledFromThread: " + sCalledFromThread; nsLog.cLogMessage.mLogMessage(sMouthRaccoonMessageString, sMouthWhatTypeOfLogging, 3, iMouthMessagePriorityToAction, "mouth", sMouthLogFile, "BA");
                         try
                         {
-                            sMouthRaccoonReturnValueReceived = mMouthBrokerOrderCancel(sMouthOrdersArrayList);
+                            sMouthRaccoonReturnValueReceived = mMouthBrokerOrderCancel(sOrderId);
                         }
                         catch
                         {
@@ -1381,16 +1381,16 @@ namespace nsMouthRaccoon
             // An empty CSV gives no entries, so no position close is run for an empty order id.
             sarOrdersArray = sOrdersCsv.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-            foreach (var sMouthOrdersArrayList in sarOrdersArray)
+            foreach (var sOrderId in sarOrdersArray)
             {
                 sMouthRaccoonMessageString = "mMouthPositionsAllClose: Closing position for order." + sMouthCrLf
-                                                                    + " alsOrderArrayList sOrdersId value = " + sMouthOrdersArrayList + sMouthCrLf
+                                                                    + " alsOrderArrayList sOrdersId value = " + sOrderId + sMouthCrLf
                                                                     + " sOrdersCsv (parent) is: " + sOrdersCsv + sMouthCrLf
                                                                     + " sWhichOrders is: " + sWhichOrders;
                 nsLog.cLogMessage.mLogMessage(sMouthRaccoonMessageString, sMouthWhatTypeOfLogging, 3, iMouthMessagePriorityToAction, "mouth", sMouthLogFile, "BA");
                 try
                 {
-                    sMouthRaccoonReturnValueReceived = mMouthPositionClose(sProgrammeName, sProgrammeArgumentAlpha, sProgrammeSection, sMouthOrdersArrayList, sTradingPhase, sAllOrNone, sPriceChangeIntervalSeconds);
+                    sMouthRaccoonReturnValueReceived = mMouthPositionClose(sProgrammeName, sProgrammeArgumentAlpha, sProgrammeSection, sOrderId, sTradingPhase, sAllOrNone, sPriceChangeIntervalSeconds);
                 }
                 catch
                 {
@@ -1438,7 +1438,7 @@ namespace nsMouthRaccoon
 
             string sOrderId = sOrderToClose;
             string sOrderIdCreated = "-1";
-            string sWaitForWhatNetPosition = "-1";
+            string sHoldTimeBeforeClosingOrdersSeconds = "-1";
 
             #region Common Query
             // Used for close of long and short positions
@@ -1546,17 +1546,17 @@ namespace nsMouthRaccoon
             }
 
                 // "no" means wait until the closing order has left no open position.
-                string sWaitForNetPosition = "no";
+                string sWaitForWhatNetPosition = "no";
                 string sPositionOpenYesOrNo = "-1";
 
                 // The 28800 seconds (8 hours) go into the hold-time argument of
                 // mMouthWaitForNetTradingPosition, so the close keeps re-pricing until it fills or
                 // 8 hours pass.
-                sWaitForWhatNetPosition = "28800"; // 8 hours
+                sHoldTimeBeforeClosingOrdersSeconds = "28800"; // 8 hours
 
                 // This waits on the newly created closing order id, not on the order being closed.
                 // If placement failed, sOrderIdCreated is still "-1".
-                sMouthRaccoonReturnValueReceived = mMouthWaitForNetTradingPosition(sProgrammeName, sProgrammeArgumentAlpha, sProgrammeSection, sEpisodeId, sWaitForWhatNetPosition, sWaitForNetPosition, out sPositionOpenYesOrNo, sOrderIdCreated, sPriceChangeIntervalSeconds, sTradingPhase);
+                sMouthRaccoonReturnValueReceived = mMouthWaitForNetTradingPosition(sProgrammeName, sProgrammeArgumentAlpha, sProgrammeSection, sEpisodeId, sHoldTimeBeforeClosingOrdersSeconds, sWaitForWhatNetPosition, out sPositionOpenYesOrNo, sOrderIdCreated, sPriceChangeIntervalSeconds, sTradingPhase);
             sMouthRaccoonValueToReturn = "0";
             return sMouthRaccoonValueToReturn;
 
@@ -2193,9 +2193,7 @@ namespace nsMouthRaccoon
                 nsLog.cLogMessage.mLogMessage("mMouthBrokerRaccoonConnect: Connect attempt failed. Perhaps the Trader Workstation app, or IB Gateway app is not running", sMouthWhatTypeOfLogging, 1, iMouthMessagePriorityToAction, "mouth", sMouthLogFile, "BA");
             }
 
-            string returnValue = sMouthRaccoonValueToReturn;
-
-            return returnValue;
+            return sMouthRaccoonValueToReturn;
         }
         public static string mMouthBrokerRaccoonDisConnect()
         {
