@@ -836,9 +836,9 @@ namespace nsEarsRaccoon
         }
 
         /// <summary>
-        /// For every execution, the unfilled part of its order is cancelled first, and only then is
-        /// the fill logged and stored. Each fill of a partly filled order triggers its own cancel
-        /// request.
+        /// For every execution, the other unfilled and partly filled orders are cancelled first (the
+        /// executed order is skipped), and only then is the fill logged and stored. Each fill
+        /// triggers its own round of cancels.
         /// </summary>
         public virtual void execDetails(int reqId, Contract contract, Execution execution)
         {
@@ -850,22 +850,20 @@ namespace nsEarsRaccoon
 
             String sCancelReturnValue = "-1";
 
-            // These three values are the arguments for mMouthOrdersCancel: the kind of cancel, the
-            // order id as text, and the name of the module asking.
-            string sOMCancelValue = "UnFilledPartialFilled";
-            string sOMOrderIdValue = "-1";
-            int iOMOrderIdValue = -1;
-            string sOMModuleValue = "Ears";
+            // These three values are the arguments for mMouthOrdersCancel: which orders to cancel,
+            // the order id as text to leave alone, and the name of the module asking.
+            string sWhichOrders = "UnFilledPartialFilled";
+            string sOrderIdToSkip = "-1";
+            string sCalledFromThread = "Ears";
             // The order id comes from the execution, not from reqId. reqId only identifies the
             // request that produced this report, for example -1 for fills that were not requested.
-            iOMOrderIdValue = execution.OrderId;
-            sOMOrderIdValue = iOMOrderIdValue.ToString();
+            sOrderIdToSkip = execution.OrderId.ToString();
 
             // The cancel runs before the database write. If the cancel throws, the failure is
             // logged and the execution is still stored.
             try
             {
-                sCancelReturnValue = cMouthRaccoon.mMouthOrdersCancel(sOMCancelValue, sOMOrderIdValue, sOMModuleValue);
+                sCancelReturnValue = cMouthRaccoon.mMouthOrdersCancel(sWhichOrders, sOrderIdToSkip, sCalledFromThread);
             }
             catch
             {
@@ -1016,16 +1014,16 @@ namespace nsEarsRaccoon
             string sMessage = "commissionReport(): Calling mMouthSqlTurnstilePriceArrivalsTurnstile() with: TurnstileOperate..";
             cLogMessage.mLogMessage(sMessage, sEarsWhatTypeOfLogging, 4, iEarsMessagePriorityToAction, "ears", sEarsLogFile, "BA");
 
-            string sReturnValueIBLogin = "";
+            string sTurnstileReturnValue = "";
 
             // The return value overwrites the out value in the same variable, so the return value
             // is what gets checked.
-            sReturnValueIBLogin = cMouthSqlRaccoon.mMouthSqlTurnstilePriceArrivalsTurnstile(out sReturnValueIBLogin, "TurnstileOperate");
+            sTurnstileReturnValue = cMouthSqlRaccoon.mMouthSqlTurnstilePriceArrivalsTurnstile(out sTurnstileReturnValue, "TurnstileOperate");
 
 
-            if (sReturnValueIBLogin != "0")
+            if (sTurnstileReturnValue != "0")
             {
-                sMessage = "commissionReport(): Value received from mMouthSqlTurnstilePriceArrivalsTurnstile() is not zero. Value is: " + sReturnValueIBLogin;
+                sMessage = "commissionReport(): Value received from mMouthSqlTurnstilePriceArrivalsTurnstile() is not zero. Value is: " + sTurnstileReturnValue;
                 cLogMessage.mLogMessage(sMessage, sEarsWhatTypeOfLogging, 4, iEarsMessagePriorityToAction, "ears", sEarsLogFile, "BA");
             }
 
