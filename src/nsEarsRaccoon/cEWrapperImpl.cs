@@ -404,7 +404,6 @@ namespace nsEarsRaccoon
         /// </summary>
         public virtual void tickSnapshotEnd(int tickerId)
         {
-            DateTime dtUtcNow = System.DateTime.UtcNow;
             cLogMessage.mLogMessage("tickSnapshotEnd(): Broker sends" + sEarsCrLf +
                                                                         " tickerId: " + tickerId.ToString() + "\n",
                                                                         sEarsWhatTypeOfLogging, 3, iEarsMessagePriorityToAction, "ears", sEarsLogFile, "N");
@@ -438,12 +437,10 @@ namespace nsEarsRaccoon
 
 
         /// <summary>
-        /// Generic ticks are only logged. The captured time is not used.
+        /// Generic ticks are only logged.
         /// </summary>
         public virtual void tickGeneric(int tickerId, int field, double value)
         {
-            DateTime dtUtcNow = System.DateTime.UtcNow;
-
             try
             {
                 cLogMessage.mLogMessage("tickGeneric(): Broker sends" +
@@ -1349,7 +1346,7 @@ namespace nsEarsRaccoon
             cLogMessage.mLogMessage("bondContractDetails(): Broker sends" +
                                                                             " requestId: " + requestId.ToString() +
                                                                             " contractDetails.Summary.Symbol: " + contractDetails.Summary.Symbol.ToString() +
-                                                                            " contractDetails.Summary: " + (contractDetails.Summary).ToString() + "\n",
+                                                                            " contractDetails.Summary: " + contractDetails.Summary.ToString() + "\n",
                                                                             sEarsWhatTypeOfLogging, 3, iEarsMessagePriorityToAction, "ears", sEarsLogFile, "N");
             cLogMessage.mLogMessage("bondContractDetails(): Ending", sEarsWhatTypeOfLogging, 4, iEarsMessagePriorityToAction, "ears", sEarsLogFile, "N");
         }
@@ -1511,7 +1508,7 @@ namespace nsEarsRaccoon
                                                                                             " underlyingConId: " + underlyingConId.ToString() +
                                                                                             " tradingClass: " + tradingClass.ToString() +
                                                                                             " multiplier: " + multiplier.ToString() +
-                                                                                            " expirations: " + string.Join(", ", expirations).ToString() +
+                                                                                            " expirations: " + string.Join(", ", expirations) +
                                                                                             " strikes: " + string.Join(", ", strikes) + "\n",
                                                                                 sEarsWhatTypeOfLogging, 3, iEarsMessagePriorityToAction, "ears", sEarsLogFile, "N");
             cLogMessage.mLogMessage("securityDefinitionOptionParameter(): Ending", sEarsWhatTypeOfLogging, 4, iEarsMessagePriorityToAction, "ears", sEarsLogFile, "N");

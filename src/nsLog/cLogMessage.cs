@@ -60,7 +60,7 @@ public class cLogMessage
 	        // Prefix codes are matched exactly and case-sensitively; an unknown code leaves only
 	        // the environment prefix and no file to append to.
 	        if (sLogMessagePrefixCode == "alpha") sLogMessagePrefix = sLogMessagePrefix + " AlphaRaccoon("     + sLogMessageMessagePriority + "):    ";
-	        if (sLogMessagePrefixCode == "eyes") sLogMessagePrefix = sLogMessagePrefix + "  EyesRaccoon("     + sLogMessageMessagePriority + "): " + "";
+	        if (sLogMessagePrefixCode == "eyes") sLogMessagePrefix = sLogMessagePrefix + "  EyesRaccoon("     + sLogMessageMessagePriority + "): ";
 	        if (sLogMessagePrefixCode == "mouth") sLogMessagePrefix = sLogMessagePrefix + " MouthRaccoon("    + sLogMessageMessagePriority + "):  ";
 	        if (sLogMessagePrefixCode == "ears") sLogMessagePrefix = sLogMessagePrefix + "  EarsRaccoon("     + sLogMessageMessagePriority + "):   ";
 	        if (sLogMessagePrefixCode == "peck") sLogMessagePrefix = sLogMessagePrefix + " PeckWoodPecker(" + sLogMessageMessagePriority + "):";
@@ -237,7 +237,7 @@ public class cLogMessage
         {
             // A failure here is never thrown to the caller; the message goes to the console
             // instead at priority 2.
-            Console.WriteLine("msg is: " + ex.Message.ToString());
+            Console.WriteLine("msg is: " + ex.Message);
         // Write out to console and note that we could not write to the log file..
 
             mLogMessageToConsoleWithColour ("Unable to write to log file (possibly due to locking): " + sLogFileFullPath + " the following message: " + sLogMessage ,2, sLogMessagePrefixCode);
