@@ -4,7 +4,7 @@ using Xunit;
 
 namespace nsRaccoonTests
 {
-    /// <summary>Jobs 1 and 5: Raccoon.exe started as a user starts it, and shut down.</summary>
+    /// <summary>Raccoon.exe started as a user starts it, and shut down by Enter and by mEyesRaccoonExit.</summary>
     [Collection("Raccoon")]
     public class cAlphaRaccoonTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace nsRaccoonTests
 {
-    /// <summary>Job 4, on its own so that its pause runs beside the other tests.</summary>
+    /// <summary>mEyesTest, on its own so that its pause runs beside the other tests.</summary>
     public class cEyesRaccoonTests
     {
         [Fact]

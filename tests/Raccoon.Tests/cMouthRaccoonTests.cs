@@ -10,7 +10,7 @@ using Xunit;
 
 namespace nsRaccoonTests
 {
-    /// <summary>Jobs 2, 3 and 6, and the broker's answers, through the program's own classes.</summary>
+    /// <summary>Episodes, the historical prices and the broker's answers, through the program's own classes.</summary>
     [Collection("Raccoon")]
     public class cMouthRaccoonTests
     {
@@ -175,7 +175,7 @@ namespace nsRaccoonTests
                 "SELECT dShares, dCommission FROM tExecutions WHERE sSymbolName = 'TDA'") == "10|1", 15));
             Assert.Equal("0", cMouthRaccoon.mMouthBrokerRaccoonDisConnect());
 
-            System.Threading.Thread.Sleep(2000); // the reader thread's closing message
+            Thread.Sleep(2000); // the reader thread's closing message
             string sLog = File.ReadAllText(sEars);
             foreach (string sText in new[] { "nextValidId(): Broker sends orderId:", " tickerId: 911", " and price: 5.1", "tickSnapshotEnd(): Broker sends",
                                              "openOrder(): Broker sends", " status: Submitted", " status: Cancelled", " status: Filled",
