@@ -175,11 +175,13 @@ namespace nsRaccoonTests
                 "SELECT dShares, dCommission FROM tExecutions WHERE sSymbolName = 'TDA'") == "10|1", 15));
             Assert.Equal("0", cMouthRaccoon.mMouthBrokerRaccoonDisConnect());
 
-            Thread.Sleep(2000); // the reader thread's closing message
+            // The reader thread's closing line is not looked for: it may meet connectionClosed's lines
+            // on the locked file and go to the console. The wait keeps this read off that write.
+            Thread.Sleep(2000);
             string sLog = File.ReadAllText(sEars);
             foreach (string sText in new[] { "nextValidId(): Broker sends orderId:", " tickerId: 911", " and price: 5.1", "tickSnapshotEnd(): Broker sends",
                                              "openOrder(): Broker sends", " status: Submitted", " status: Cancelled", " status: Filled",
-                                             "execDetails(): Broker sends", "commissionReport(): Broker sends", "tMouthRaccoonThread thread Closing" })
+                                             "execDetails(): Broker sends", "commissionReport(): Broker sends" })
             {
                 int iAt = sLog.IndexOf(sText, iFrom);
                 Assert.True(iAt >= 0, "Not in the ears log, in order: " + sText);
